@@ -45,7 +45,8 @@ namespace StateEngineCrank
         };
 
         /// <summary>
-        /// Builds a guard for each row, numbering the rows from 1.
+        /// Builds a guard for each row, numbering the rows from 1, and throws with the row's
+        /// message and each field that differed.
         /// </summary>
         public void Test()
         {
@@ -55,6 +56,23 @@ namespace StateEngineCrank
             {
                 string fail = string.Format("Test #{0} failed:\r\n", ++test_num);
                 CGuard t = new CGuard(d.Input_Text);
+                string differences = "";
+                if (t.IsValid != d.Valid)
+                {
+                    differences += string.Format("Valid: expected {0}, got {1}\r\n", d.Valid, t.IsValid);
+                }
+                if (t.IsSimple != d.Simple)
+                {
+                    differences += string.Format("Simple: expected {0}, got {1}\r\n", d.Simple, t.IsSimple);
+                }
+                if (t.ToString() != d.Result)
+                {
+                    differences += string.Format("Result: expected \"{0}\", got \"{1}\"\r\n", d.Result, t.ToString());
+                }
+                if (differences.Length > 0)
+                {
+                    throw new System.Exception(fail + differences);
+                }
             }
         }
     }

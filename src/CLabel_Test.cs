@@ -10,8 +10,8 @@ namespace StateEngineCrank
         {
             int Test_Number = 0;
 
-            // Only constructs a label per entry; Message and the expected spellings are never
-            // compared against the label's output here.
+            // Each entry's spellings are compared with the label's; any difference throws with
+            // the entry's message and each field that differed.
             foreach (Test_Data Test in Data)
             {
                 Test_Number++;
@@ -19,7 +19,28 @@ namespace StateEngineCrank
                 string Message = "Test #" + Test_Number + " failed:\r\n";
 
                 var x = new CLabel(Test.Input_Text);
+                string Failures = Compare("Comment", Test.Comment, x.TextComment)
+                                + Compare("Constant", Test.Constant, x.TextConstant)
+                                + Compare("Function", Test.Function, x.TextFunction)
+                                + Compare("Title", Test.Title, x.TextTitle)
+                                + Compare("Variable", Test.Variable, x.TextVariable);
+                if (Failures.Length > 0)
+                {
+                    throw new System.Exception(Message + Failures);
+                }
             }
+        }
+
+        /// <summary>
+        /// Returns an empty string when the two are equal, else a line naming the field.
+        /// </summary>
+        private static string Compare(string field, string expected, string actual)
+        {
+            if (expected == actual)
+            {
+                return "";
+            }
+            return string.Format("{0}: expected \"{1}\", got \"{2}\"\r\n", field, expected, actual);
         }
 
         /// <summary>

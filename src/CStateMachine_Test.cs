@@ -24,12 +24,24 @@ namespace StateEngineCrank
                 // A new machine for each sample keeps messages from one sample out of the next.
                 // k_line starts at 0 before any line is read.
                 CStateMachine t = new CStateMachine(KidVersion.Version.Unknown);
-                t.ReadPlantUml(reader, ref k_line);
+                CStateMachine.SCAN_RESULT result = t.ReadPlantUml(reader, ref k_line);
+                if (result != a.Result)
+                {
+                    throw new Exception(message + String.Format("Result: expected {0}, got {1}", a.Result, result));
+                }
+                if (t.Messages.Count != a.ErrLine.Length)
+                {
+                    throw new Exception(message + String.Format("Messages: expected {0}, got {1}:\r\n{2}", a.ErrLine.Length, t.Messages.Count, String.Join("\r\n", t.Messages)));
+                }
                 for (int k_message = 0; k_message < t.Messages.Count; k_message++)
                 {
                     // A message is expected to start with "ERROR (line N):" or "WARNING (line
                     // N):". Group 1 gives the severity and group 2 the line number.
                     Match m = Regex.Match(t.Messages[k_message], "^(WARNING|ERROR) \\(line (\\d+)\\):");
+                    if (!m.Success || m.Groups[2].Value != a.ErrLine[k_message].ToString())
+                    {
+                        throw new Exception(message + String.Format("Message #{0}: expected line {1}, got \"{2}\"", k_message + 1, a.ErrLine[k_message], t.Messages[k_message]));
+                    }
                 }
             }
         }
