@@ -101,8 +101,10 @@ namespace StateEngineCrank
                     if (!Text.Contains("__"))
                     { // No double underscores (__)
                         // Case-insensitive, so "evTimeout" and "EventTimeout" both become
-                        // "EventTimeout"; a name without the prefix just gets "Event" in front.
-                        Text = Regex.Replace(Text, @"^(ev(ent)?)?(.*)", "Event$3", RegexOptions.IgnoreCase);
+                        // "EventTimeout"; the prefix counts only where a capital starts the next
+                        // word, and a name without it just gets "Event" in front ("Evaluate" gives
+                        // "EventEvaluate").
+                        Text = Regex.Replace(Text, @"^(ev(ent)?(?=(?-i:[A-Z])))?(.*)", "Event$3", RegexOptions.IgnoreCase);
                     }
                 }
                 else

@@ -160,8 +160,8 @@ namespace StateEngineCrank
         public void WriteFile()
         {
             FileInfo fi = new FileInfo(mPathFile);
-            // Clears read-only so the write can replace the file.
-            fi.IsReadOnly = false;
+            // Clears read-only so the write can replace the file; a missing file is created.
+            if (fi.Exists) fi.IsReadOnly = false;
             File.WriteAllText(mPathFile, mContent);
         }
 

@@ -253,6 +253,9 @@ namespace StateEngineCrank
                         // Each term is one character, because every function or group is a
                         // single-letter key by now.
                         char key = term[0];
+                        // A term that starts with a digit or '_' has no key, so the guard is
+                        // invalid.
+                        if (!terms.ContainsKey(key)) return false;
                         g.Add(terms[key]);
                         terms.Remove(key);
                     }
@@ -286,6 +289,7 @@ namespace StateEngineCrank
                 {
                     // Apply not operation to the correspondent CGuard object
                     char key = g.Groups[1].Value[0];
+                    if (!terms.ContainsKey(key)) return false;
                     terms[key].Invert();
 
                     // Remove the NOT operator

@@ -332,10 +332,9 @@ static BOOL_TYPE {1};";
                 List<CTransition> ts = new List<CTransition>();
                 foreach (CTransition t in s.Transitions)
                 {
-                    // Internal events are matched by TextConstant, while the outer search matched
-                    // TextFunction; two events sharing a function but differing in constant give a
-                    // body with cases only for this constant.
-                    if (t.Event != null && !t.Event.IsExternal && t.Event.TextConstant == e.TextConstant)
+                    // Internal events are matched by TextFunction, as in the outer search, so two
+                    // events sharing a function but differing in constant share one body.
+                    if (t.Event != null && !t.Event.IsExternal && t.Event.TextFunction == e.TextFunction)
                         ts.Add(t);
                 }
                 if (ts.Count > 0)

@@ -23,6 +23,7 @@ namespace StateEngineCrank
             From = from;
             Next = next;
             Event = event_label;
+            if (action_label != null) mAction.Add(action_label);
             // An empty guard_expr means no guard, and HasGuard is then false. A null guard_expr
             // throws here at .Length.
             if (guard_expr.Length > 0)

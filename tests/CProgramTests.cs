@@ -117,5 +117,18 @@ Alarmed --> [*] : evBreak
             Assert.Contains("Could not open the original file.", output);
             Assert.Equal(1, CProgram.Main(new string[0]));
         }
+
+        [Fact]
+        public void MissingFileIsWrittenAgainFromItsBackup()
+        {
+            string path = Path.Combine(mFolder, "door.c");
+            CFileAuto file = new CFileAuto(path);
+            file.PathBackup = Path.Combine(mFolder, "door.001");
+            File.WriteAllText(file.PathBackup, DOOR_LOCK);
+
+            file.ReadFile();
+            file.WriteFile();
+            Assert.Equal(DOOR_LOCK, File.ReadAllText(path));
+        }
     }
 }

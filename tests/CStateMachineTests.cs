@@ -58,6 +58,23 @@ namespace StateEngineCrank
         }
 
         [Fact]
+        public void EventFunctionHoldsEveryTransitionThatCallsIt()
+        {
+            CStateMachine sm = Read(@"@startuml
+                title Pump
+                [*] --> Idle
+                Idle --> Running : Start2
+                Running --> Idle : Start_2
+                @enduml", out _);
+            CState idle = sm.States[0];
+            idle.Transitions.Add(new CTransition(idle, sm.States[1], new CEvent("Stop"), "", new CLabel("Brake")));
+
+            string functions = new CSourceWriter().BuildG1Functions(sm);
+            Assert.Matches(@"static void EventStart2\(void\)\s+\{\s+switch \(Pump_State\)\s+\{\s+case STATE_PUMP_IDLE:[^}]*case STATE_PUMP_RUNNING:", functions);
+            Assert.Contains("Brake();", functions);
+        }
+
+        [Fact]
         public void InvalidGuardIsAnError()
         {
             CStateMachine sm = Read(@"@startuml
