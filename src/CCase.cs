@@ -157,9 +157,9 @@ namespace StateEngineCrank
             StringWriter wr = new StringWriter();
             foreach (CLabel exit in state.Exit)
             {
-                // PadRight(52) lines the trailing comment up at column 52 unless the call is
+                // PadRight lines the trailing comment up at column CSrc.COL_COMMENT unless the call is
                 // longer than that.
-                wr.WriteLine(string.Format(spaces + "{0}(); ", exit.TextFunction).PadRight(52) + "// Exit function.");
+                wr.WriteLine(string.Format(spaces + "{0}(); ", exit.TextFunction).PadRight(CSrc.COL_COMMENT) + "// Exit function.");
             }
             wr.WriteLine(spaces + "break;");
             mCode = wr.ToString();
@@ -232,7 +232,7 @@ namespace StateEngineCrank
             }
 
             string spaces = CSrc.Indent(il);
-            wr.WriteLine(string.Format(spaces + "{0}(); ", entries[index].TextFunction).PadRight(52) + "// Entry Function.");
+            wr.WriteLine(string.Format(spaces + "{0}(); ", entries[index].TextFunction).PadRight(CSrc.COL_COMMENT) + "// Entry Function.");
 
             // Each step nests one indent level deeper, so n entries produce n - 1 nested blocks.
             ++index;
@@ -264,7 +264,7 @@ namespace StateEngineCrank
             }
 
             string spaces = CSrc.Indent(il);
-            wr.WriteLine(string.Format(spaces + "{0}(); ", execs[index].TextFunction).PadRight(52) + "// Do function.");
+            wr.WriteLine(string.Format(spaces + "{0}(); ", execs[index].TextFunction).PadRight(CSrc.COL_COMMENT) + "// Do function.");
 
             ++index;
             if (index < execs.Count)
@@ -335,12 +335,12 @@ namespace StateEngineCrank
             {
                 foreach (CLabel exit in t.From.Exit)
                 {
-                    wr.WriteLine(string.Format(spaces + "{0}(); ", exit.TextFunction).PadRight(52) + "// Exit function.");
+                    wr.WriteLine(string.Format(spaces + "{0}(); ", exit.TextFunction).PadRight(CSrc.COL_COMMENT) + "// Exit function.");
                 }
 
                 foreach (CLabel action in t.Action)
                 {
-                    wr.WriteLine(string.Format(spaces + "{0}(); ", action.TextFunction).PadRight(52) + "// Transition action function.");
+                    wr.WriteLine(string.Format(spaces + "{0}(); ", action.TextFunction).PadRight(CSrc.COL_COMMENT) + "// Transition action function.");
                 }
             }
 
@@ -352,7 +352,7 @@ namespace StateEngineCrank
                 {
                     // The trace value packs the event into the high bits: (event << 8) + next
                     // state.
-                    wr.WriteLine(spaces + "LOG_ADD_{0}(TRACE_STATE, ({1} << 8) + {2});", sm.TraceType, t.Event.TextConstant, t.Next.TextConstant);
+                    wr.WriteLine(spaces + CSrc.STR_LOG_MESSAGE, sm.TraceType, t.Event.TextConstant, t.Next.TextConstant);
                 }
 
                 if (sm.UsesCounter)
@@ -377,10 +377,10 @@ namespace StateEngineCrank
             else
             {
                 // A null Next means the machine stops, shown by the NONE state constant.
-                wr.WriteLine(string.Format(spaces + "{0} = STATE_{1}_NONE; ", sm.StateVariable, sm.TextConstant).PadRight(52) + string.Format("// Terminate {0} execution.", sm.TextComment));
+                wr.WriteLine(string.Format(spaces + "{0} = STATE_{1}_NONE; ", sm.StateVariable, sm.TextConstant).PadRight(CSrc.COL_COMMENT) + string.Format("// Terminate {0} execution.", sm.TextComment));
                 if (sm.TraceType.Length > 0)
                 {
-                    wr.WriteLine(spaces + "LOG_ADD_{0}(TRACE_STATE, ({1} << 8) + STATE_{2}_NONE);", sm.TraceType, t.Event.TextConstant, sm.TextConstant);
+                    wr.WriteLine(spaces + CSrc.STR_LOG_TERM, sm.TraceType, t.Event.TextConstant, sm.TextConstant);
                 }
             }
 

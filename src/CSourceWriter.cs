@@ -452,7 +452,7 @@ static BOOL_TYPE {1};";
             if (sm.TraceType.Length > 0) {
                 // The trace word packs the event in the high byte and the state in the low byte;
                 // EVENT_NONE is 0, so the value is just the initial state constant.
-                wr.WriteLine(string.Format(indent + "LOG_ADD_{0}(TRACE_STATE, (EVENT_NONE << 8) + {1});", 
+                wr.WriteLine(string.Format(indent + CSrc.STR_LOG_INIT, 
                     sm.TraceType, sm.States.First().TextConstant));
             }
             if (sm.UsesCounter)
@@ -499,9 +499,8 @@ static BOOL_TYPE {1};";
             string indent = CSrc.Indent(1);
             if (sm.TraceType.Length > 0)
             {
-                // Termination logs EVENT_NONE with the NONE state in the low byte, matching the
-                // format of CSrc.STR_LOG_TERM.
-                wr.WriteLine(indent + "LOG_ADD_{0}(TRACE_STATE, ({1} << 8) + STATE_{2}_NONE);",
+                // Termination logs EVENT_NONE with the NONE state in the low byte.
+                wr.WriteLine(indent + CSrc.STR_LOG_TERM,
                     sm.TraceType, "EVENT_NONE", sm.TextConstant);
             }
             if (sm.HasTransitionVariable) wr.WriteLine("{0}{1} = TRUE;", indent, sm.TransitionVariable);
