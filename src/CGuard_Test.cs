@@ -50,7 +50,6 @@ namespace StateEngineCrank
         /// </summary>
         public void Test()
         {
-            CGuard test1 = new CGuard();
             int test_num = 0;
             foreach (Test_Data d in Data)
             {

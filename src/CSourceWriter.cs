@@ -452,13 +452,13 @@ static BOOL_TYPE {1};";
             if (sm.TraceType.Length > 0) {
                 // The trace word packs the event in the high byte and the state in the low byte;
                 // EVENT_NONE is 0, so the value is just the initial state constant.
-                wr.WriteLine(string.Format(indent + CSrc.STR_LOG_INIT, 
-                    sm.TraceType, sm.States.First().TextConstant));
+                wr.WriteLine(indent + CSrc.STR_LOG_INIT, 
+                    sm.TraceType, sm.States.First().TextConstant);
             }
             if (sm.UsesCounter)
-                wr.WriteLine(string.Format(indent + "{0} = 0;", sm.CounterVariable));
+                wr.WriteLine(indent + "{0} = 0;", sm.CounterVariable);
             if (sm.UsesTimer)
-                wr.WriteLine(string.Format(indent + "{0} = {1};", sm.TimerVariable, sm.TimerText));
+                wr.WriteLine(indent + "{0} = {1};", sm.TimerVariable, sm.TimerText);
             // The flag is cleared only when there are two or more entry functions, since only then
             // can a transition interrupt the rest of the sequence.
             if (sm.States.First().Entry.Count > 1 && sm.HasTransitionVariable)

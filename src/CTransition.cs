@@ -109,10 +109,10 @@ namespace StateEngineCrank
             // Separators are runs of "()" (spaces allowed inside), ';', ',', newline and tab. For
             // example, "Open(); Close()" splits into "Open", " Close" and "". Spaces alone never
             // separate, and a trailing "()" leaves an empty last piece.
-            string[] as_ = Regex.Split(actions, @"(?:\(\s*\)|;|,|\n|\t)+");
+            string[] action_names = Regex.Split(actions, @"(?:\(\s*\)|;|,|\n|\t)+");
             // Once the list holds any action, later calls change nothing.
             if (mAction.Count > 0) return;
-            CLabel.BuildList(mAction, as_);
+            CLabel.BuildList(mAction, action_names);
         }
     }
 }
