@@ -258,7 +258,7 @@ static BOOL_TYPE {1};";
             // The event enum exists only for tracing; without a trace type no event values are
             // emitted.
             if (sm.TraceType.Length > 0) WriteEventEnumG1(wr, sm);
-            if (!sm.HasCustomizedStateVaraible)
+            if (!sm.HasCustomizedStateVariable)
                 wr.WriteLine(STR_VAR_STATE, sm.TextComment, sm.TextConstant, sm.StateVariable);
             if (sm.HasTransitionVariable)
                 wr.WriteLine(STR_VAR_TRANSITIONED, sm.TextComment, sm.TransitionVariable);
@@ -378,9 +378,9 @@ static BOOL_TYPE {1};";
             List<CCase> EventCases = new List<CCase>();
             foreach (string name in uniques)
             {
-                CCase e = new CCase(name);
-                e.BuildExternalEvent(sm, ext.TextFunction, name, 3);
-                EventCases.Add(e);
+                CCase c = new CCase(name);
+                c.BuildExternalEvent(sm, ext.TextFunction, name, 3);
+                EventCases.Add(c);
             }
             CCase.WriteCases(wr, EventCases, 2);
             wr.WriteLine(STR_FUNCTION_EXT_EVENT_END, ext.TextTitle, sm.TextComment);

@@ -80,7 +80,7 @@ namespace StateEngineCrank
         /// <summary>
         /// True when the diagram names a state variable that the user's code declares itself.
         /// </summary>
-        public bool HasCustomizedStateVaraible
+        public bool HasCustomizedStateVariable
         {
             get { return mStateVariable.Length > 0; }
         }
@@ -124,7 +124,7 @@ namespace StateEngineCrank
 
         public string StateVariable
         {
-            get { return HasCustomizedStateVaraible ? mStateVariable : TextVariable + "_State"; }
+            get { return HasCustomizedStateVariable ? mStateVariable : TextVariable + "_State"; }
         }
 
         /// <summary>

@@ -141,7 +141,7 @@ namespace StateEngineCrank
                 @enduml", out _);
 
             Assert.Equal("Lock_Mode", sm.StateVariable);
-            Assert.True(sm.HasCustomizedStateVaraible);
+            Assert.True(sm.HasCustomizedStateVariable);
             Assert.Equal("DOOR", sm.TraceType);
             Assert.True(sm.UsesCounter);
             Assert.Equal("uint16", sm.CounterType);
@@ -164,7 +164,7 @@ namespace StateEngineCrank
                 @enduml", out _);
 
             Assert.Equal("Door_Lock_State", plain.StateVariable);
-            Assert.False(plain.HasCustomizedStateVaraible);
+            Assert.False(plain.HasCustomizedStateVariable);
             Assert.Equal("", plain.TraceType);
             Assert.False(plain.UsesCounter);
             Assert.False(plain.UsesTimer);
